@@ -34,12 +34,9 @@ namespace Quartz
 
     public class JobExecutionContext
     {
-        public JobExecutionContext(JobDetail jobDetail)
-        {
-            JobDetail = jobDetail;
-        }
+        public JobExecutionContext(JobDetail jobDetail) => JobDetail = jobDetail;
 
-        public JobDetail JobDetail { get; private set; }
+        public JobDetail JobDetail { get; }
     }
 
     public class JobExecutionException : Exception
@@ -66,33 +63,28 @@ namespace Quartz
             JobDataMap = new JobDataMap();
         }
 
-        public string Name { get; private set; }
-        public string Group { get; private set; }
-        public Type JobType { get; private set; }
-        public JobDataMap JobDataMap { get; private set; }
+        public string Name { get; }
+        public string Group { get; }
+        public Type JobType { get; }
+        public JobDataMap JobDataMap { get; }
     }
 
     public abstract class Trigger
     {
         internal Q.ITrigger Served;
 
-        public DateTime? GetNextFireTimeUtc()
-        {
-            return Served.GetNextFireTimeUtc()?.UtcDateTime;
-        }
+        public DateTime? GetNextFireTimeUtc() => Served.GetNextFireTimeUtc()?.UtcDateTime;
     }
 
     public class CronTrigger : Trigger
     {
         public CronTrigger(string name, string group, string jobName, string jobGroup, string cronExpression)
         {
-            Served = Q.TriggerBuilder.Create().WithIdentity(name, group).ForJob(jobName, jobGroup).WithSchedule(Q.CronScheduleBuilder.CronSchedule(cronExpression)).Build();
+            Served = Q.TriggerBuilder.Create().WithIdentity(name, group).ForJob(jobName, jobGroup)
+                .WithSchedule(Q.CronScheduleBuilder.CronSchedule(cronExpression)).Build();
         }
 
-        internal CronTrigger(Q.ITrigger served)
-        {
-            Served = served;
-        }
+        internal CronTrigger(Q.ITrigger served) => Served = served;
     }
 
     public interface IScheduler
@@ -117,10 +109,7 @@ namespace Quartz.Impl
 {
     public class StdSchedulerFactory
     {
-        public IScheduler GetScheduler()
-        {
-            return new Scheduler(new Q.Impl.StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult());
-        }
+        public IScheduler GetScheduler() => new Scheduler(new Q.Impl.StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult());
     }
 
     /// <summary>
@@ -132,80 +121,35 @@ namespace Quartz.Impl
         const string DetailKey = "JobDetail";
         readonly Q.IScheduler served;
 
-        public Scheduler(Q.IScheduler served)
-        {
-            this.served = served;
-        }
+        public Scheduler(Q.IScheduler served) => this.served = served;
 
-        public void AddGlobalJobListener(IJobListener jobListener)
-        {
-            served.ListenerManager.AddJobListener(new Listener(jobListener));
-        }
+        public void AddGlobalJobListener(IJobListener jobListener) => served.ListenerManager.AddJobListener(new Listener(jobListener));
 
-        public void StartDelayed(TimeSpan delay)
-        {
-            Wait(served.StartDelayed(delay));
-        }
+        public void StartDelayed(TimeSpan delay) => Wait(served.StartDelayed(delay));
 
-        public void Shutdown()
-        {
-            Wait(served.Shutdown());
-        }
+        public void Shutdown() => Wait(served.Shutdown());
 
-        public void Shutdown(bool waitForJobsToComplete)
-        {
-            Wait(served.Shutdown(waitForJobsToComplete));
-        }
+        public void Shutdown(bool waitForJobsToComplete) => Wait(served.Shutdown(waitForJobsToComplete));
 
-        public void AddJob(JobDetail jobDetail, bool replace)
-        {
-            Wait(served.AddJob(Serve(jobDetail), replace, true));
-        }
+        public void AddJob(JobDetail jobDetail, bool replace) => Wait(served.AddJob(Serve(jobDetail), replace, true));
 
-        public bool DeleteJob(string jobName, string groupName)
-        {
-            return Get(served.DeleteJob(new Q.JobKey(jobName, groupName)));
-        }
+        public bool DeleteJob(string jobName, string groupName) => Get(served.DeleteJob(new Q.JobKey(jobName, groupName)));
 
-        public void PauseJob(string jobName, string groupName)
-        {
-            Wait(served.PauseJob(new Q.JobKey(jobName, groupName)));
-        }
+        public void PauseJob(string jobName, string groupName) => Wait(served.PauseJob(new Q.JobKey(jobName, groupName)));
 
-        public void ResumeJob(string jobName, string groupName)
-        {
-            Wait(served.ResumeJob(new Q.JobKey(jobName, groupName)));
-        }
+        public void ResumeJob(string jobName, string groupName) => Wait(served.ResumeJob(new Q.JobKey(jobName, groupName)));
 
-        public void ScheduleJob(Trigger trigger)
-        {
-            Wait(served.ScheduleJob(trigger.Served));
-        }
+        public void ScheduleJob(Trigger trigger) => Wait(served.ScheduleJob(trigger.Served));
 
-        public void ScheduleJob(JobDetail jobDetail, Trigger trigger)
-        {
-            Wait(served.ScheduleJob(Serve(jobDetail), trigger.Served));
-        }
+        public void ScheduleJob(JobDetail jobDetail, Trigger trigger) => Wait(served.ScheduleJob(Serve(jobDetail), trigger.Served));
 
-        public string[] GetJobNames(string groupName)
-        {
-            return Get(served.GetJobKeys(Q.Impl.Matchers.GroupMatcher<Q.JobKey>.GroupEquals(groupName))).Select(key => key.Name).ToArray();
-        }
+        public string[] GetJobNames(string groupName) => Get(served.GetJobKeys(Q.Impl.Matchers.GroupMatcher<Q.JobKey>.GroupEquals(groupName))).Select(key => key.Name).ToArray();
 
-        public JobDetail GetJobDetail(string jobName, string groupName)
-        {
-            return (JobDetail)Get(served.GetJobDetail(new Q.JobKey(jobName, groupName)))?.JobDataMap[DetailKey];
-        }
+        public JobDetail GetJobDetail(string jobName, string groupName) => (JobDetail)Get(served.GetJobDetail(new Q.JobKey(jobName, groupName)))?.JobDataMap[DetailKey];
 
-        public Trigger[] GetTriggersOfJob(string jobName, string groupName)
-        {
-            return Get(served.GetTriggersOfJob(new Q.JobKey(jobName, groupName))).Select(trigger => new CronTrigger(trigger)).ToArray();
-        }
+        public Trigger[] GetTriggersOfJob(string jobName, string groupName) => Get(served.GetTriggersOfJob(new Q.JobKey(jobName, groupName))).Select(trigger => new CronTrigger(trigger)).ToArray();
 
-        internal static JobExecutionContext Context(Q.IJobExecutionContext context)
-        {
-            return new JobExecutionContext((JobDetail)context.JobDetail.JobDataMap[DetailKey]);
-        }
+        internal static JobExecutionContext Context(Q.IJobExecutionContext context) => new JobExecutionContext((JobDetail)context.JobDetail.JobDataMap[DetailKey]);
 
         static Q.IJobDetail Serve(JobDetail jobDetail)
         {
@@ -215,15 +159,9 @@ namespace Quartz.Impl
             return Q.JobBuilder.Create(runner).WithIdentity(jobDetail.Name, jobDetail.Group).UsingJobData(map).Build();
         }
 
-        static T Get<T>(Task<T> task)
-        {
-            return task.GetAwaiter().GetResult();
-        }
+        static T Get<T>(Task<T> task) => task.GetAwaiter().GetResult();
 
-        static void Wait(Task task)
-        {
-            task.GetAwaiter().GetResult();
-        }
+        static void Wait(Task task) => task.GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -248,15 +186,9 @@ namespace Quartz.Impl
     {
         readonly IJobListener listener;
 
-        public Listener(IJobListener listener)
-        {
-            this.listener = listener;
-        }
+        public Listener(IJobListener listener) => this.listener = listener;
 
-        public string Name
-        {
-            get { return listener.Name; }
-        }
+        public string Name => listener.Name;
 
         public Task JobToBeExecuted(Q.IJobExecutionContext context, CancellationToken cancellationToken)
         {
