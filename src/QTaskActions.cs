@@ -18,20 +18,20 @@ namespace QTaskScheduler
         public void ScheduleJob(JobDetail NJobDetail, string GroupTaskType, Trigger[] triggers)
         {
             int count = 0;
-            // Add throws if the map already holds "Counter", so the same JobDetail cannot be
-            // passed twice.
-            NJobDetail.JobDataMap.Add("Counter", count);
+            NJobDetail.JobDataMap["Counter"] = count;
             foreach (Trigger trigger in triggers)
             {
                 CronTrigger cTrigger = (CronTrigger)trigger;
-                m_scheduler.ScheduleJob(NJobDetail, cTrigger);
+                if (trigger == triggers[0])
+                    m_scheduler.ScheduleJob(NJobDetail, cTrigger);
+                else
+                    m_scheduler.ScheduleJob(cTrigger);
             }
         }
 
         public void RemoveJob(JobDetail NJobDetail)
         {
-            // Always deletes from group "test", whatever group the job detail names.
-            m_scheduler.DeleteJob(NJobDetail.Name, "test");
+            m_scheduler.DeleteJob(NJobDetail.Name, NJobDetail.Group);
         }
     }
 }
