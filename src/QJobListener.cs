@@ -14,6 +14,7 @@ namespace QTaskScheduler
 
         public void JobToBeExecuted(JobExecutionContext context)
         {
+            System.Console.WriteLine("=====NJobListener: Job Name: {0} Trigger started", context.JobDetail.Name);
             // The handler is copied to a local first so that an unsubscribe between the null check
             // and the call cannot cause a null call.
             NewTriggerReceivedEventHandler handler = NewTriggerReceived;
@@ -22,9 +23,6 @@ namespace QTaskScheduler
         }
         public void JobWasExecuted(JobExecutionContext context, JobExecutionException jobException)
         {
-            // Both lines are written only after the job finishes; nothing is printed when the job
-            // starts.
-            System.Console.WriteLine("=====NJobListener: Job Name: {0} Trigger started", context.JobDetail.Name);
             System.Console.WriteLine("=====NJobListener: Job Name: {0} Trigger Completed", context.JobDetail.Name);
         }
         public string Name
