@@ -47,7 +47,7 @@ namespace QTaskScheduler
         public void StartSchedular(IJobListener NJobListener, TimeSpan Delay)
         {
             // The lock and Started flag make only the first call create the scheduler and register
-            // the listener; later calls do nothing, even with a different listener or delay.
+            // the listener; later calls do nothing until StopSchedular, even with another listener or delay.
             lock (LockStart)
             {
                 if (!this.Started)
@@ -65,8 +65,6 @@ namespace QTaskScheduler
         {
             lock (LockStart)
             {
-                // Started is never reset here, so after a shutdown StartSchedular will not start a
-                // new scheduler.
                 if (this.Started)
                 {
                     if (WaitforComplet)
@@ -77,6 +75,7 @@ namespace QTaskScheduler
                     {
                         this.scheduler.Shutdown();
                     }
+                    this.Started = false;
                 }
             }
         }
