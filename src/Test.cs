@@ -11,9 +11,10 @@ namespace QTaskScheduler
         {
             QJobListener QJobListen = new QJobListener();
 
-            // Main returns right after this call, so the process may exit before the five-minute
-            // delay passes.
+            // Main waits for Enter (or the end of its input), so that the process lives past the
+            // five-minute delay.
             QuartzExtended.Instance.StartSchedular(QJobListen,new TimeSpan(0,5,0));
+            Console.ReadLine();
         }
     }
 }
