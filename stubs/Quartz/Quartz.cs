@@ -17,9 +17,7 @@ namespace Quartz
         void Execute(JobExecutionContext context);
     }
 
-    /// <summary>
-    /// A job whose runs do not overlap.
-    /// </summary>
+    // Runs of a stateful job do not overlap.
     public interface IStatefulJob : IJob
     {
     }
@@ -46,9 +44,6 @@ namespace Quartz
         }
     }
 
-    /// <summary>
-    /// The same map on every run of its job.
-    /// </summary>
     public class JobDataMap : Dictionary<string, object>
     {
     }
@@ -112,10 +107,7 @@ namespace Quartz.Impl
         public IScheduler GetScheduler() => new Scheduler(new Q.Impl.StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult());
     }
 
-    /// <summary>
-    /// The served scheduler; each JobDetail rides in the data map of the served job that runs it,
-    /// and the served errors reach the caller as themselves.
-    /// </summary>
+    // Each JobDetail rides, the same object on every run, in the data map of the served job.
     class Scheduler : IScheduler
     {
         const string DetailKey = "JobDetail";
@@ -164,9 +156,7 @@ namespace Quartz.Impl
         static void Wait(Task task) => task.GetAwaiter().GetResult();
     }
 
-    /// <summary>
-    /// The served job that runs a new instance of the JobDetail's job type.
-    /// </summary>
+    // The served job that runs a new instance of the JobDetail's job type.
     class Runner : Q.IJob
     {
         public Task Execute(Q.IJobExecutionContext context)
