@@ -89,10 +89,16 @@ namespace QTaskScheduler
 
         public void ScheduleJob(JobDetail JDetails, Trigger[] Triggers)
         {
-            // Any existing job with this name is deleted first, along with its triggers, so the
-            // job is fully replaced rather than merged.
+            // Any existing job with this name, in any case, is deleted first, along with its
+            // triggers, so the job is fully replaced rather than merged.
             if (IsJobExists(JDetails.Name, JDetails.Group))
-                scheduler.DeleteJob(JDetails.Name, JDetails.Group);
+            {
+                foreach (string job in scheduler.GetJobNames(JDetails.Group))
+                {
+                    if (job.Equals(JDetails.Name, StringComparison.OrdinalIgnoreCase))
+                        scheduler.DeleteJob(job, JDetails.Group);
+                }
+            }
 
             scheduler.AddJob(JDetails, true);
             // The job is paused while its triggers are added so none of them fires before the
