@@ -13,17 +13,14 @@ namespace QTaskScheduler
         private static QuartzExtended instance = new QuartzExtended();
         private object LockStart = new object();
 
-        // Fields
         private IScheduler scheduler;
         private bool Started;
         private StdSchedulerFactory scheduleFactory;
 
-        // Methods
         public QuartzExtended()
         {
         }
 
-        // Properties
         public static QuartzExtended Instance
         {
             get
@@ -43,7 +40,6 @@ namespace QTaskScheduler
             }
         }
 
-        // Methods
         public void StartSchedular(IJobListener NJobListener, TimeSpan Delay)
         {
             // The lock and Started flag make only the first call create the scheduler and register
