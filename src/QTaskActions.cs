@@ -17,8 +17,7 @@ namespace QTaskScheduler
         /// </summary>
         public void ScheduleJob(JobDetail NJobDetail, string GroupTaskType, Trigger[] triggers)
         {
-            int count = 0;
-            NJobDetail.JobDataMap["Counter"] = count;
+            NJobDetail.JobDataMap["Counter"] = 0;
             foreach (Trigger trigger in triggers)
             {
                 CronTrigger cTrigger = (CronTrigger)trigger;
