@@ -149,16 +149,16 @@ namespace QTaskScheduler
 
         public DateTime? GetJobsNextScanTime(string jobname, string TaskType)
         {
-            DateTime? dicJobStartTime = null;
+            DateTime? jobStartTime = null;
             foreach (Trigger trigger in scheduler.GetTriggersOfJob(jobname, TaskType))
             {
                 // Unlike GetAllJobsNextScanTime, this returns UTC and gives null when the job has
                 // no triggers.
-                dicJobStartTime = trigger.GetNextFireTimeUtc();
+                jobStartTime = trigger.GetNextFireTimeUtc();
                 break;
             }
 
-            return dicJobStartTime;
+            return jobStartTime;
         }
     }
 }
